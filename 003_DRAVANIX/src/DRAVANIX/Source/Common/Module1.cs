@@ -1,0 +1,422 @@
+using System;
+using System.IO;
+using System.Windows.Media.Imaging;
+using Autodesk.Revit.DB;
+using PdfSharp.Pdf;
+using PdfSharp.Pdf.IO;
+
+internal partial class Module1
+{
+	internal static uint GetDeviceCodeKey(uint device_code)
+	{
+		return device_code ^ 1730350149u;
+	}
+
+	internal static void EnsureTextNoteType(Document doc, TextNote textNote, string strFont, double dSize, bool fBold)
+	{
+		double num = Math.Round(dSize, 2);
+		string text = num.ToString();
+		string str = "-";
+		string text2 = "TB-" + strFont + str + text;
+		if (fBold)
+		{
+			text2 += "-Bold";
+		}
+		TextNoteType textNoteType = null;
+		using (System.Collections.Generic.IEnumerator<Element> enumerator = new FilteredElementCollector(doc).OfClass(typeof(TextNoteType)).WhereElementIsElementType().GetEnumerator())
+		{
+			while (enumerator.MoveNext())
+			{
+				Element current = enumerator.Current;
+				if (!(text2 == current.Name))
+				{
+					continue;
+				}
+				textNoteType = (TextNoteType)current;
+				break;
+			}
+		}
+		if (textNoteType == null)
+		{
+			textNoteType = (TextNoteType)textNote.TextNoteType.Duplicate(text2);
+			_ = textNote.Symbol;
+			textNoteType.get_Parameter(BuiltInParameter.TEXT_SIZE).Set(1.0 / dSize * (3.0 / 32.0));
+			textNoteType.get_Parameter(BuiltInParameter.TEXT_FONT).Set(strFont);
+			Parameter parameter = textNoteType.get_Parameter(BuiltInParameter.TEXT_STYLE_BOLD);
+			if (fBold)
+			{
+				parameter.Set(1);
+			}
+			else
+			{
+				parameter.Set(0);
+			}
+		}
+		textNote.ChangeTypeId(textNoteType.Id);
+	}
+
+	internal static void SetTextFontAndSize(Document doc, TextNote textNote, string strFont, double dSize, bool fBold)
+	{
+		double num = Math.Round(dSize, 2);
+		string text = num.ToString();
+		string str = "-";
+		string text2 = "TB-" + strFont + str + text;
+		if (fBold)
+		{
+			text2 += "-Bold";
+		}
+		TextNoteType textNoteType = null;
+		using (System.Collections.Generic.IEnumerator<Element> enumerator = new FilteredElementCollector(doc).OfClass(typeof(TextNoteType)).WhereElementIsElementType().GetEnumerator())
+		{
+			while (enumerator.MoveNext())
+			{
+				Element current = enumerator.Current;
+				if (!(text2 == current.Name))
+				{
+					continue;
+				}
+				textNoteType = (TextNoteType)current;
+				break;
+			}
+		}
+		if (textNoteType == null)
+		{
+			textNoteType = (TextNoteType)textNote.TextNoteType.Duplicate(text2);
+			_ = textNote.Symbol;
+			textNoteType.get_Parameter(BuiltInParameter.TEXT_SIZE).Set(1.0 / dSize * (3.0 / 32.0));
+			textNoteType.get_Parameter(BuiltInParameter.TEXT_FONT).Set(strFont);
+			Parameter parameter = textNoteType.get_Parameter(BuiltInParameter.TEXT_STYLE_BOLD);
+			if (fBold)
+			{
+				parameter.Set(1);
+			}
+			else
+			{
+				parameter.Set(0);
+			}
+		}
+		textNote.ChangeTypeId(textNoteType.Id);
+	}
+
+	internal static void AddImages(Document _Doc, ViewSheet _Sheet, string _ImagesFolder, int _Columns, int _Rows, int _Pages)
+	{
+		double num = 0.9;
+		double num2 = 1.3;
+		TextNoteOptions textNoteOptions = new TextNoteOptions();
+		textNoteOptions.HorizontalAlignment = HorizontalTextAlignment.Left;
+		textNoteOptions.TypeId = _Doc.GetDefaultElementTypeId(ElementTypeGroup.TextNoteType);
+		XYZ p = new XYZ(0.0, -0.2, 0.0);
+		string text2 = Localizer.LOC("19");
+		string text3 = "\r\n";
+		string text4 = Localizer.LOC("18") + text3 + text2;
+		XYZ xYZ5 = new XYZ(0.0, 0.4, 0.0);
+		ElementId id3 = _Sheet.Id;
+		TextNote textNote = TextNote.Create(_Doc, id3, xYZ5, text4, textNoteOptions);
+		SetTextFontAndSize(_Doc, textNote, "Arial", 0.9, true);
+		if (!string.IsNullOrEmpty(_ImagesFolder))
+		{
+			int num3 = 0;
+			int num4 = 0;
+			double num5 = 2147483647.0;
+			double num6 = 2147483647.0;
+			using (System.Collections.Generic.IEnumerator<string> enumerator = System.IO.Directory.EnumerateFiles(_ImagesFolder).GetEnumerator())
+			{
+				while (enumerator.MoveNext())
+				{
+					string current = enumerator.Current;
+					if (num4 == _Rows - 1 && num3 == _Columns - 1)
+					{
+						string text = $"+{_Pages - _Columns * _Rows + 1}";
+						ElementId id = _Sheet.Id;
+						TextNote textNote2 = TextNote.Create(_Doc, id, p, text, textNoteOptions);
+						SetTextFontAndSize(_Doc, textNote2, "Arial", 0.3, true);
+						break;
+					}
+					ImageType imageType = ImageType.Create(_Doc, new ImageTypeOptions(current));
+					ImagePlacementOptions options = new ImagePlacementOptions(p, BoxPlacement.TopLeft);
+					ElementId id2 = imageType.Id;
+					ImageInstance imageInstance = ImageInstance.Create(_Doc, _Sheet, id2, options);
+					double width = imageInstance.Width;
+					double height = imageInstance.Height;
+					if (width > 0.0 && height > 0.0)
+					{
+						num = width;
+						num2 = height;
+					}
+					else
+					{
+						imageInstance.WidthScale = 1.0;
+						imageInstance.HeightScale = 1.0;
+						imageInstance.Width = num;
+						imageInstance.Height = num2;
+					}
+					XYZ xYZ = new XYZ(p.X, p.Y, 0.0);
+					if (xYZ.X < num5)
+					{
+						num5 = xYZ.X;
+					}
+					XYZ xYZ2 = new XYZ(xYZ.X + num + 0.1, xYZ.Y, 0.0);
+					XYZ xYZ3 = new XYZ(xYZ.X, xYZ.Y - 0.1 - num2, 0.0);
+					XYZ xYZ4 = new XYZ(xYZ2.X, xYZ3.Y, 0.0);
+					if (xYZ4.Y < num6)
+					{
+						num6 = xYZ4.Y;
+					}
+					Line geomLine = Line.CreateBound(xYZ, xYZ2);
+					Line geomLine2 = Line.CreateBound(xYZ, xYZ3);
+					Line geomLine3 = Line.CreateBound(xYZ4, xYZ3);
+					Line geomLine4 = Line.CreateBound(xYZ4, xYZ2);
+					_Doc.Create.NewDetailCurve(_Sheet, geomLine);
+					_Doc.Create.NewDetailCurve(_Sheet, geomLine2);
+					_Doc.Create.NewDetailCurve(_Sheet, geomLine3);
+					_Doc.Create.NewDetailCurve(_Sheet, geomLine4);
+					num3++;
+					imageInstance.SetLocation(new XYZ(xYZ.X + 0.05, xYZ.Y - 0.05, 0.0), BoxPlacement.TopLeft);
+					if (num3 == _Columns)
+					{
+						num3 = 0;
+						num4++;
+						p = new XYZ(num5, num6 - 0.1, 0.0);
+					}
+					else
+					{
+						p = new XYZ(xYZ2.X + 0.1, xYZ.Y, 0.0);
+					}
+				}
+			}
+		}
+	}
+
+	internal unsafe static string PdfToImages(string _PdfPath, int _PagesOnSheet, int* _PagesCount)
+	{
+		string path = Path.Combine(Path.GetTempPath(), "RevitDocManager");
+		string path2 = Path.Combine(path, "pdf_parts");
+		if (!Directory.Exists(path2))
+		{
+			Directory.CreateDirectory(path2);
+		}
+		PdfDocument pdfDocument = PdfSharp.Pdf.IO.PdfReader.Open(_PdfPath, PdfDocumentOpenMode.Import);
+		int num = 0;
+		int num2 = 0;
+		PdfDocument pdfDocument2 = new PdfDocument();
+		pdfDocument2.Version = pdfDocument.Version;
+		global::System.Collections.Generic.IEnumerator<PdfPage> enumerator = pdfDocument.Pages.GetEnumerator();
+		if (enumerator.MoveNext())
+		{
+			while (enumerator.Current != null)
+			{
+				pdfDocument2.AddPage(enumerator.Current);
+				if (num2 == 2)
+				{
+					num++;
+					string text = string.Empty;
+					if (num < 10)
+					{
+						text = $"00{num}.pdf";
+					}
+					else if (num < 100)
+					{
+						text = $"0{num}.pdf";
+					}
+					else if (num < 1000)
+					{
+						text = $"{num}.pdf";
+					}
+					string outputDocumentName = Path.Combine(path2, text);
+					pdfDocument2.Save(outputDocumentName);
+					pdfDocument2 = new PdfDocument();
+					pdfDocument2.Version = pdfDocument.Version;
+					num2 = 0;
+				}
+				else
+				{
+					num2++;
+				}
+				if (!enumerator.MoveNext())
+				{
+					break;
+				}
+			}
+			if (num2 != 0)
+			{
+				num++;
+				string text2 = string.Empty;
+				if (num < 10)
+				{
+					text2 = $"00{num}.pdf";
+				}
+				else if (num < 100)
+				{
+					text2 = $"0{num}.pdf";
+				}
+				else if (num < 1000)
+				{
+					text2 = $"{num}.pdf";
+				}
+				string outputDocumentName2 = Path.Combine(path2, text2);
+				pdfDocument2.Save(outputDocumentName2);
+			}
+		}
+		string text3 = Path.Combine(path, "img");
+		if (!Directory.Exists(text3))
+		{
+			Directory.CreateDirectory(text3);
+		}
+		int num3 = 0;
+		using (System.Collections.Generic.IEnumerator<string> enumerator2 = Directory.EnumerateFiles(path2).GetEnumerator())
+		{
+			while (enumerator2.MoveNext())
+			{
+				string current = enumerator2.Current;
+				Spire.Pdf.PdfDocument pdfDocument3 = new Spire.Pdf.PdfDocument();
+				pdfDocument3.LoadFromFile(current);
+				int num4 = 0;
+				while (num4 < pdfDocument3.Pages.Count)
+				{
+					num3++;
+					if (num3 >= _PagesOnSheet)
+					{
+						break;
+					}
+					string text4 = string.Empty;
+					if (num3 < 10)
+					{
+						text4 = $"00{num3}.png";
+					}
+					else if (num3 < 100)
+					{
+						text4 = $"0{num3}.png";
+					}
+					else if (num3 < 1000)
+					{
+						text4 = $"{num3}.png";
+					}
+					string filename = Path.Combine(text3, text4);
+					pdfDocument3.SaveAsImage(num4, Spire.Pdf.Graphics.PdfImageType.Bitmap).Save(filename, System.Drawing.Imaging.ImageFormat.Png);
+					num4++;
+				}
+			}
+		}
+		*_PagesCount = num3;
+		return text3;
+	}
+
+	internal static GlobalParameter FindGlobalParameter(Document doc, string name)
+	{
+		if (GlobalParametersManager.AreGlobalParametersAllowed(doc))
+		{
+			GlobalParametersManager.GetAllGlobalParameters(doc);
+			ElementId elementId = GlobalParametersManager.FindByName(doc, name);
+			if (elementId != ElementId.InvalidElementId)
+			{
+				return (GlobalParameter)doc.GetElement(elementId);
+			}
+		}
+		return null;
+	}
+
+	internal static GlobalParameter GetOrCreateGlobalParameter(Document doc, string name, ParameterType type)
+	{
+		if (!GlobalParametersManager.AreGlobalParametersAllowed(doc))
+		{
+			return null;
+		}
+		if (!GlobalParametersManager.IsUniqueName(doc, name))
+		{
+			ElementId id = GlobalParametersManager.FindByName(doc, name);
+			return (GlobalParameter)doc.GetElement(id);
+		}
+		Transaction transaction = new Transaction(doc, "Create Global Parameter");
+		transaction.Start();
+		GlobalParameter result = GlobalParameter.Create(doc, name, type);
+		transaction.Commit();
+		return result;
+	}
+
+	internal static void SetGlobalParameterValue(Document doc, string name, ParameterValue value)
+	{
+		GlobalParameter globalParameter = FindGlobalParameter(doc, name);
+		if (globalParameter == null)
+		{
+			if (((object)value).GetType() == typeof(StringParameterValue))
+			{
+				globalParameter = GetOrCreateGlobalParameter(doc, name, ParameterType.MultilineText);
+			}
+			else if (((object)value).GetType() == typeof(IntegerParameterValue))
+			{
+				globalParameter = GetOrCreateGlobalParameter(doc, name, ParameterType.Integer);
+			}
+			else
+			{
+				globalParameter = GetOrCreateGlobalParameter(doc, name, ParameterType.Number);
+			}
+		}
+		if (globalParameter == null)
+		{
+			return;
+		}
+		Transaction transaction = new Transaction(doc, "Set Global Parameter Value");
+		transaction.Start();
+		globalParameter.SetValue(value);
+		transaction.Commit();
+	}
+
+	internal static string GetTempFolder()
+	{
+		string path = Path.Combine(Path.GetTempPath(), "RevitDocManager");
+		if (!Directory.Exists(path))
+		{
+			Directory.CreateDirectory(path);
+		}
+		return path;
+	}
+
+	internal static void CombinePDF(string _OutputPath)
+	{
+		string path = Path.Combine("RevitDocManager", "pdf");
+		string path2 = Path.Combine(Path.GetTempPath(), path);
+		if (!Directory.Exists(path2))
+		{
+			return;
+		}
+		PdfDocument pdfDocument = new PdfDocument();
+		using (System.Collections.Generic.IEnumerator<string> enumerator = Directory.EnumerateFiles(path2, "*.pdf", SearchOption.AllDirectories).GetEnumerator())
+		{
+			while (enumerator.MoveNext())
+			{
+				PdfDocument pdfDocument2 = PdfSharp.Pdf.IO.PdfReader.Open(enumerator.Current, PdfDocumentOpenMode.Import);
+				pdfDocument.Version = pdfDocument2.Version;
+				global::System.Collections.Generic.IEnumerator<PdfPage> enumerator2 = pdfDocument2.Pages.GetEnumerator();
+				while (enumerator2.MoveNext() && enumerator2.Current != null)
+				{
+					pdfDocument.AddPage(enumerator2.Current);
+				}
+			}
+		}
+		pdfDocument.Save(_OutputPath);
+	}
+
+	internal static int GetProgramCode365()
+	{
+		return 15;
+	}
+
+	internal static int GetProgramCode30()
+	{
+		return 16;
+	}
+
+	internal static BitmapImage GetIcon(string _IconPath)
+	{
+		BitmapImage bitmapImage = new BitmapImage();
+		bitmapImage.BeginInit();
+		bitmapImage.StreamSource = File.OpenRead(_IconPath);
+		bitmapImage.EndInit();
+		return bitmapImage;
+	}
+
+	internal static void SKPSoftEnableAutoActivation()
+	{
+		mAutoActivationEnabled = true;
+	}
+}
