@@ -175,6 +175,44 @@ namespace ZenveRix.TextManager { [Transaction(TransactionMode.Manual)] [Regenera
 			ODTtoPDF();
 		}
 
+		/// <summary>
+		/// Преобразование документов ODT из папки odt в PDF средствами LibreOffice
+		/// </summary>
+		private void ODTtoPDF() {
+			string nODTFolder = Path.Combine(m_TempFolder, "odt");
+			string nPDFFolder = Path.Combine(m_TempFolder, "pdf");
+			if (!Directory.Exists(nPDFFolder)) {
+				Directory.CreateDirectory(nPDFFolder);
+			}
+			foreach (var nFile in Directory.EnumerateFiles(nODTFolder, "*.odt")) {
+				Module1.RunLibreOffice($"--headless --convert-to pdf --outdir \"{nODTFolder}\" \"{nFile}\"");
+				File.Move(Path.ChangeExtension(nFile, ".pdf"), Path.Combine(nPDFFolder, $"{m_FilesCounter:000}.pdf"));
+				m_FilesCounter++;
+			}
+		}
+
+		/// <summary>
+		/// Один PDF из всех листов документа рядом с сохранённым файлом
+		/// </summary>
+		public Result Execute(ExternalCommandData commandData, ref string message, ElementSet elements) {
+			__revit__ = commandData;
+			__app__ = commandData.Application.Application;
+			__doc__ = commandData.Application.ActiveUIDocument.Document;
+			if (!DocumentFileExistingCheck()) {
+				return Result.Failed;
+			}
+			string nPdfPath = Path.ChangeExtension(__doc__.PathName, ".pdf");
+			if (!PDFCanBeWritedToGivenPath(nPdfPath)) {
+				return Result.Failed;
+			}
+			m_TempFolder = Module1.GetEmptyTempFolder();
+			CreateSortedSheetsList();
+			ConvertSheetsWithEmbeddedFiles();
+			ConvertRegularSheets();
+			Module1.CombinePDF(nPdfPath);
+			return Result.Succeeded;
+		}
+
 	};
 } 
 namespace ZenveRix.TextManager { [Transaction(TransactionMode.Manual)] [Regeneration(RegenerationOption.Manual)] public class Command_TextEditor_Help : IExternalCommand { 
@@ -326,6 +364,23 @@ namespace ZenveRix.TextManager { [Transaction(TransactionMode.Manual)] [Regenera
 			// Добавляем ToolTip к кнопке
 			buttonData.ToolTip = _Tooltip;
 			m_RibbonPanel.AddItem(buttonData);
+		}
+
+		/// <summary>
+		/// Панель m_RibbonGroup на вкладке m_AppName (вкладка и панель создаются, если их ещё нет)
+		/// </summary>
+		private RibbonPanel GetOrCreateRibbonPanel(UIControlledApplication application) {
+			try {
+				application.CreateRibbonTab(m_AppName);
+			} catch (Exception) {
+				// Вкладка уже есть
+			}
+			foreach (RibbonPanel nPanel in application.GetRibbonPanels(m_AppName)) {
+				if (nPanel.Name == m_RibbonGroup) {
+					return nPanel;
+				}
+			}
+			return application.CreateRibbonPanel(m_AppName, m_RibbonGroup);
 		}
 
 		/// <summary>

@@ -7,6 +7,16 @@ using PdfSharp.Pdf.IO;
 
 internal partial class Module1
 {
+	internal static bool mAutoActivationEnabled;
+
+	/// <summary>
+	/// Проверка редакции Mini: ничего не проверяет
+	/// </summary>
+	internal static bool DummyCheck()
+	{
+		return true;
+	}
+
 	internal static uint GetDeviceCodeKey(uint device_code)
 	{
 		return device_code ^ 1730350149u;
@@ -369,6 +379,26 @@ internal partial class Module1
 			Directory.CreateDirectory(path);
 		}
 		return path;
+	}
+
+	/// <summary>
+	/// Временная папка, очищенная от файлов прошлого запуска
+	/// </summary>
+	internal static string GetEmptyTempFolder()
+	{
+		Directory.Delete(GetTempFolder(), true);
+		return GetTempFolder();
+	}
+
+	/// <summary>
+	/// Запуск LibreOffice (soffice из PATH) с ожиданием его завершения
+	/// </summary>
+	internal static void RunLibreOffice(string _Arguments)
+	{
+		using (System.Diagnostics.Process process = System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("soffice", _Arguments) { UseShellExecute = false }))
+		{
+			process.WaitForExit();
+		}
 	}
 
 	internal static void CombinePDF(string _OutputPath)
