@@ -38,5 +38,17 @@ namespace ZenveRix.Tests {
 			Assert.Equal(Localizer.LOC("35"), nMessageBox);
 			Assert.Empty(Directory.GetFiles(nFolder));
 		}
+
+		[Fact]
+		public void PdfPathThatCannotBeWrittenFailsWithMessage() {
+			string nFolder = TestDocument.NewFolder();
+			File.WriteAllText(Path.Combine(nFolder, "Project.rvt"), string.Empty);
+			string nPdf = Directory.CreateDirectory(Path.Combine(nFolder, "Project.pdf")).FullName;
+			var nTest = new TestDocument(Path.Combine(nFolder, "Project.rvt"), "A101");
+
+			Assert.Equal(Result.Failed, nTest.Run(new Command_TextEditor_Pdf(), out string nMessageBox));
+
+			Assert.Equal($"{Localizer.LOC("14")}{nPdf} {Localizer.LOC("15")}", nMessageBox);
+		}
 	}
 }
