@@ -10,8 +10,8 @@ using System.Linq;
 namespace Autodesk.Revit.DB {
 	public enum ElementTypeGroup { TextNoteType }
 	public enum BuiltInParameter { TEXT_SIZE, TEXT_FONT, TEXT_STYLE_BOLD }
-	public enum HorizontalTextAlignment { Left, Center, Right }
-	public enum BoxPlacement { TopLeft, Center }
+	public enum HorizontalTextAlignment { Left }
+	public enum BoxPlacement { TopLeft }
 	public enum ParameterType { Number, Integer, MultilineText }
 
 	public class ElementSet { }
@@ -25,10 +25,9 @@ namespace Autodesk.Revit.DB {
 	}
 
 	public class XYZ {
-		public XYZ(double _X, double _Y, double _Z) { X = _X; Y = _Y; Z = _Z; }
+		public XYZ(double _X, double _Y, double _Z) { X = _X; Y = _Y; }
 		public double X { get; }
 		public double Y { get; }
-		public double Z { get; }
 	}
 
 	public class Curve { }
@@ -269,7 +268,6 @@ namespace Autodesk.Revit.DB {
 		private ParameterValue m_Value;
 		private GlobalParameter(Document _Doc) : base(_Doc) { }
 		public static GlobalParameter Create(Document _Doc, string _Name, ParameterType _Type) => new GlobalParameter(_Doc) { Name = _Name };
-		public ParameterValue GetValue() => m_Value;
 
 		public void SetValue(ParameterValue _Value) {
 			Document.CheckModifiable();
@@ -404,8 +402,6 @@ namespace Autodesk.Revit.DB.ExtensibleStorage {
 		internal Dictionary<string, Type> m_Fields = new Dictionary<string, Type>();
 		internal Schema(Guid _Guid) { GUID = _Guid; }
 		public Guid GUID { get; }
-		public string SchemaName { get; internal set; }
-		public string VendorId { get; internal set; }
 		public static Schema Lookup(Guid _Guid) => s_Schemas.TryGetValue(_Guid, out var nSchema) ? nSchema : null;
 		internal void Register() { s_Schemas[GUID] = this; }
 	}
@@ -415,8 +411,8 @@ namespace Autodesk.Revit.DB.ExtensibleStorage {
 		public SchemaBuilder(Guid _Guid) { m_Schema = new Schema(_Guid); }
 		public void SetReadAccessLevel(AccessLevel _Level) { }
 		public void SetWriteAccessLevel(AccessLevel _Level) { }
-		public void SetVendorId(string _VendorId) { m_Schema.VendorId = _VendorId; }
-		public void SetSchemaName(string _Name) { m_Schema.SchemaName = _Name; }
+		public void SetVendorId(string _VendorId) { }
+		public void SetSchemaName(string _Name) { }
 		public void AddSimpleField(string _Name, Type _Type) { m_Schema.m_Fields.Add(_Name, _Type); }
 		public void AddArrayField(string _Name, Type _Type) { m_Schema.m_Fields.Add(_Name, typeof(IList<>).MakeGenericType(_Type)); }
 

@@ -8,11 +8,11 @@ using ZenveRix.TextManager;
 
 namespace ZenveRix.Tests {
 	public class EditorCommandTests {
+		private static readonly string s_Path = Environment.GetEnvironmentVariable("PATH");
+
 		/// <summary>
 		/// Первым в PATH ставится soffice, играющий пользователя: он пишет в документ данный текст
 		/// </summary>
-		private static readonly string s_Path = Environment.GetEnvironmentVariable("PATH");
-
 		private static void UserWrites(string _Text) {
 			string nTextFile = Path.Combine(TestDocument.NewFolder(), "user.txt");
 			File.WriteAllText(nTextFile, _Text);
