@@ -39,14 +39,15 @@ namespace ZenveRix.Tests {
 		}
 
 		[Fact]
-		public void LongTextPlacesFivePagesAndTheCountOfTheRest() {
+		public void LongTextPlacesFivePagesAndTheCountOfTheRestOfItsPages() {
 			UserWrites(string.Join("\n", Enumerable.Range(1, 500).Select(i => $"Строка {i}")));
 			var nTest = new TestDocument(string.Empty, "A101");
 
 			Assert.Equal(Result.Succeeded, nTest.Run(new Command_TextEditor_Editor(), out _));
 
 			Assert.Equal(5, OnSheet(nTest, typeof(ImageInstance)).Length);
-			Assert.Contains(OnSheet(nTest, typeof(TextNote)).Cast<TextNote>(), n => n.Text.StartsWith("+"));
+			int nPages = PdfSharp.Pdf.IO.PdfReader.Open(Path.Combine(Module1.GetTempFolder(), "text.pdf"), PdfSharp.Pdf.IO.PdfDocumentOpenMode.Import).PageCount;
+			Assert.Contains(OnSheet(nTest, typeof(TextNote)).Cast<TextNote>(), n => n.Text == $"+{nPages - 5}");
 		}
 
 		[Fact]

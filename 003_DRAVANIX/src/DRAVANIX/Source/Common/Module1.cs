@@ -286,7 +286,8 @@ internal partial class Module1
 					num3++;
 					if (num3 >= _PagesOnSheet)
 					{
-						break;
+						num4++;
+						continue;
 					}
 					string text4 = string.Empty;
 					if (num3 < 10)
