@@ -4,8 +4,11 @@ using Autodesk.Revit.Attributes;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.UI;
 
-namespace ZenveRix.TextManager { [Transaction(TransactionMode.Manual)] [Regeneration(RegenerationOption.Manual)] public class Command_TextEditor_Editor : IExternalCommand { 
-/// <summary>
+namespace ZenveRix.TextManager {
+	[Transaction(TransactionMode.Manual)]
+	[Regeneration(RegenerationOption.Manual)]
+	public class Command_TextEditor_Editor : IExternalCommand {
+		/// <summary>
 		/// Число столбцов и строк изображений страниц на листе
 		/// </summary>
 		private const int m_Columns = 3;

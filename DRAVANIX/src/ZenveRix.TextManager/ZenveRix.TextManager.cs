@@ -1,5 +1,4 @@
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
@@ -10,12 +9,12 @@ using Autodesk.Revit.DB;
 using Autodesk.Revit.UI;
 using Spire.Pdf;
 using System.Linq;
-using Autodesk.Revit.ApplicationServices;
-using ZenveRix.TextManager;
-using System.Diagnostics.CodeAnalysis;
 
-namespace ZenveRix.TextManager { [Transaction(TransactionMode.Manual)] [Regeneration(RegenerationOption.Manual)] public partial class Command_TextEditor_Pdf : IExternalCommand { 
-/// <summary>
+namespace ZenveRix.TextManager {
+	[Transaction(TransactionMode.Manual)]
+	[Regeneration(RegenerationOption.Manual)]
+	public partial class Command_TextEditor_Pdf : IExternalCommand {
+		/// <summary>
 		/// Упрощение доступа к данным внешней команды
 		/// </summary>
 		private ExternalCommandData __revit__ = null;
@@ -65,40 +64,43 @@ namespace ZenveRix.TextManager { [Transaction(TransactionMode.Manual)] [Regenera
 			return false;
 		}
 
-		private bool PDFCanBeWritedToGivenPath(string _Path) { try {
-			File.WriteAllText(_Path, "");
-			File.Delete(_Path);
-		} catch (IOException) {
-			string caption = Localizer.LOC("textmanager_title");
-			string message = Localizer.LOC("13");
-			var path = $@"{_Path}";
-			MessageBox.Show($"{Localizer.LOC("12")}{path}{message}", caption);
-			return false;
-		} catch (UnauthorizedAccessException) {
-			string caption = Localizer.LOC("textmanager_title");
-			string message = Localizer.LOC("15");
-			var path = $@"{_Path} ";
-			MessageBox.Show($"{Localizer.LOC("14")}{path}{message}", caption);
-			return false;
+		private bool PDFCanBeWritedToGivenPath(string _Path) {
+			try {
+				File.WriteAllText(_Path, "");
+				File.Delete(_Path);
+			} catch (IOException) {
+				string caption = Localizer.LOC("textmanager_title");
+				string message = Localizer.LOC("13");
+				MessageBox.Show($"{Localizer.LOC("12")}{_Path}{message}", caption);
+				return false;
+			} catch (UnauthorizedAccessException) {
+				string caption = Localizer.LOC("textmanager_title");
+				string message = Localizer.LOC("15");
+				MessageBox.Show($"{Localizer.LOC("14")}{_Path} {message}", caption);
+				return false;
+			}
+
+			return true;
 		}
 
-		return true; }
-
-		private void XPStoPDF() { string nTargetFolder = Path.Combine(m_TempFolder, "xps"); if (Directory.Exists(nTargetFolder)) {
-			string nPDFFolder = Path.Combine(m_TempFolder, "pdf");
-			if (!Directory.Exists(nPDFFolder)) {
-				Directory.CreateDirectory(nPDFFolder);
+		private void XPStoPDF() {
+			string nTargetFolder = Path.Combine(m_TempFolder, "xps");
+			if (Directory.Exists(nTargetFolder)) {
+				string nPDFFolder = Path.Combine(m_TempFolder, "pdf");
+				if (!Directory.Exists(nPDFFolder)) {
+					Directory.CreateDirectory(nPDFFolder);
+				}
+				foreach (var nFile in Directory.EnumerateFiles(nTargetFolder, "*.xps", SearchOption.AllDirectories)) {
+					PdfDocument xPdfExtract = new PdfDocument();
+					xPdfExtract.LoadFromXPS(nFile);
+					xPdfExtract.SaveToFile(Path.Combine(nPDFFolder, $"{m_FilesCounter:000}.pdf"));
+					xPdfExtract.Close();
+					if (++m_FilesCounter == 5) { break; }
+				}
 			}
-			foreach (var nFile in Directory.EnumerateFiles(nTargetFolder, "*.xps", SearchOption.AllDirectories)) {
-				PdfDocument xPdfExtract = new PdfDocument();
-				xPdfExtract.LoadFromXPS(nFile);
-				xPdfExtract.SaveToFile(Path.Combine(nPDFFolder, $"{m_FilesCounter:000}.pdf"));
-				xPdfExtract.Close();
-				if (++m_FilesCounter == 5) { break; }
-			}
-		} }
+		}
 
-		private void CreateSortedSheetsList() { 
+		private void CreateSortedSheetsList() {
 			m_SortedSheetList = new SortedList<string, ViewSheet>();
 			IList<Element> nElements;
 			using (FilteredElementCollector xCollector = new FilteredElementCollector(__doc__)) {
@@ -159,7 +161,7 @@ namespace ZenveRix.TextManager { [Transaction(TransactionMode.Manual)] [Regenera
 			XPStoPDF();
 		}
 
-		private void ConvertSheetsWithEmbeddedFiles() { 
+		private void ConvertSheetsWithEmbeddedFiles() {
 			// Убеждаемся, что директория есть, если нет, то создаем
 			string nODTFolder = Path.Combine(m_TempFolder, "odt");
 			if (!Directory.Exists(nODTFolder)) {
@@ -213,22 +215,25 @@ namespace ZenveRix.TextManager { [Transaction(TransactionMode.Manual)] [Regenera
 			return Result.Succeeded;
 		}
 
-	};
-} 
-namespace ZenveRix.TextManager { [Transaction(TransactionMode.Manual)] [Regeneration(RegenerationOption.Manual)] public class Command_TextEditor_Help : IExternalCommand { 
-/// <summary>
+	}
+}
+namespace ZenveRix.TextManager {
+	[Transaction(TransactionMode.Manual)]
+	[Regeneration(RegenerationOption.Manual)]
+	public class Command_TextEditor_Help : IExternalCommand {
+		/// <summary>
 		/// Полная спецификация класса
 		/// </summary>
 		public static string FullClassName => $"{typeof(Command_TextEditor_Help).Namespace}.{typeof(Command_TextEditor_Help).Name}";
 
 		public Result Execute(ExternalCommandData commandData, ref string message, ElementSet elements) {
 			// Получение пути до папки с текущей сборкой
-			string codeBase = typeof(Command_TextEditor_Help).Assembly.Location;
+			string assemblyPath = typeof(Command_TextEditor_Help).Assembly.Location;
 
-			string curr_ass_Directory = Path.GetDirectoryName(codeBase);
+			string assemblyDirectory = Path.GetDirectoryName(assemblyPath);
 
-			if (Directory.Exists(Path.Combine(curr_ass_Directory, "Doc"))) {
-				var target_directory = $@"{curr_ass_Directory}\Doc";
+			if (Directory.Exists(Path.Combine(assemblyDirectory, "Doc"))) {
+				var target_directory = $@"{assemblyDirectory}\Doc";
 				foreach (var item in Directory.EnumerateFiles(target_directory, "*.pdf", SearchOption.AllDirectories)) {
 					Process.Start(item);
 
@@ -242,9 +247,12 @@ namespace ZenveRix.TextManager { [Transaction(TransactionMode.Manual)] [Regenera
 			return Result.Failed;
 		}
 	}
-} 
-namespace ZenveRix.TextManager { [Transaction(TransactionMode.Manual)] [Regeneration(RegenerationOption.Manual)] public partial class Plugin_TextManager_Mini : IExternalApplication { 
-/// <summary>
+}
+namespace ZenveRix.TextManager {
+	[Transaction(TransactionMode.Manual)]
+	[Regeneration(RegenerationOption.Manual)]
+	public partial class Plugin_TextManager_Mini : IExternalApplication {
+		/// <summary>
 		/// Имя приложения для локализации
 		/// </summary>
 		private string m_AppName = String.Empty;
@@ -319,7 +327,7 @@ namespace ZenveRix.TextManager { [Transaction(TransactionMode.Manual)] [Regenera
 			m_EditorButtonTitle = Localizer.LOC("Editor");
 			m_EditorButtonTooltip = Localizer.LOC("TextManager_editor_tooltip");
 			// Кнопка ПДФ
-			m_PdfButtonTitle = Localizer.LOC("PDF_abbreviation"); ;
+			m_PdfButtonTitle = Localizer.LOC("PDF_abbreviation");
 			m_PdfButtonTooltip = Localizer.LOC("TextManager_pdf_tooltip");
 			// Кнопка ПДФ+
 			m_PdfPlusButtonTitle = Localizer.LOC("PDFPlus_abbreviation");
@@ -405,7 +413,7 @@ namespace ZenveRix.TextManager { [Transaction(TransactionMode.Manual)] [Regenera
 			}
 		}
 	}
-} 
+}
 namespace ZenveRix.TextManager {
     /// <summary>
     /// Класс, определяющий доступность команды на кнопке.
