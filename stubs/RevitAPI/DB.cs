@@ -194,7 +194,6 @@ namespace Autodesk.Revit.DB {
 		public string Text { get; set; }
 		public XYZ Coord { get; set; }
 		public TextNoteType TextNoteType => (TextNoteType)Document.GetElement(GetTypeId());
-		public TextNoteType Symbol => TextNoteType;
 
 		public static TextNote Create(Document _Doc, ElementId _ViewId, XYZ _Position, string _Text, TextNoteOptions _Options) {
 			var nNote = new TextNote(_Doc) { Text = _Text, Coord = _Position, OwnerViewId = _ViewId };

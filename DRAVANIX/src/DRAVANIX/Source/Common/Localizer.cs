@@ -21,10 +21,10 @@ internal static class Localizer
 		}
 		foreach (string line in File.ReadAllLines(path, Encoding.UTF8))
 		{
-			int num = line.IndexOf('=');
-			if (num > 0)
+			int separator = line.IndexOf('=');
+			if (separator > 0)
 			{
-				m_Texts[line.Substring(0, num)] = line.Substring(num + 1);
+				m_Texts[line.Substring(0, separator)] = line.Substring(separator + 1);
 			}
 		}
 		return true;

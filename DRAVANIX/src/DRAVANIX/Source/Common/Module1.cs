@@ -24,13 +24,10 @@ internal partial class Module1
 
 	internal static void EnsureTextNoteType(Document doc, TextNote textNote, string strFont, double dSize, bool fBold)
 	{
-		double num = Math.Round(dSize, 2);
-		string text = num.ToString();
-		string str = "-";
-		string text2 = "TB-" + strFont + str + text;
+		string typeName = "TB-" + strFont + "-" + Math.Round(dSize, 2).ToString();
 		if (fBold)
 		{
-			text2 += "-Bold";
+			typeName += "-Bold";
 		}
 		TextNoteType textNoteType = null;
 		using (System.Collections.Generic.IEnumerator<Element> enumerator = new FilteredElementCollector(doc).OfClass(typeof(TextNoteType)).WhereElementIsElementType().GetEnumerator())
@@ -38,7 +35,7 @@ internal partial class Module1
 			while (enumerator.MoveNext())
 			{
 				Element current = enumerator.Current;
-				if (!(text2 == current.Name))
+				if (typeName != current.Name)
 				{
 					continue;
 				}
@@ -48,8 +45,7 @@ internal partial class Module1
 		}
 		if (textNoteType == null)
 		{
-			textNoteType = (TextNoteType)textNote.TextNoteType.Duplicate(text2);
-			_ = textNote.Symbol;
+			textNoteType = (TextNoteType)textNote.TextNoteType.Duplicate(typeName);
 			textNoteType.get_Parameter(BuiltInParameter.TEXT_SIZE).Set(1.0 / dSize * (3.0 / 32.0));
 			textNoteType.get_Parameter(BuiltInParameter.TEXT_FONT).Set(strFont);
 			Parameter parameter = textNoteType.get_Parameter(BuiltInParameter.TEXT_STYLE_BOLD);
@@ -67,13 +63,10 @@ internal partial class Module1
 
 	internal static void SetTextFontAndSize(Document doc, TextNote textNote, string strFont, double dSize, bool fBold)
 	{
-		double num = Math.Round(dSize, 2);
-		string text = num.ToString();
-		string str = "-";
-		string text2 = "TB-" + strFont + str + text;
+		string typeName = "TB-" + strFont + "-" + Math.Round(dSize, 2).ToString();
 		if (fBold)
 		{
-			text2 += "-Bold";
+			typeName += "-Bold";
 		}
 		TextNoteType textNoteType = null;
 		using (System.Collections.Generic.IEnumerator<Element> enumerator = new FilteredElementCollector(doc).OfClass(typeof(TextNoteType)).WhereElementIsElementType().GetEnumerator())
@@ -81,7 +74,7 @@ internal partial class Module1
 			while (enumerator.MoveNext())
 			{
 				Element current = enumerator.Current;
-				if (!(text2 == current.Name))
+				if (typeName != current.Name)
 				{
 					continue;
 				}
@@ -91,8 +84,7 @@ internal partial class Module1
 		}
 		if (textNoteType == null)
 		{
-			textNoteType = (TextNoteType)textNote.TextNoteType.Duplicate(text2);
-			_ = textNote.Symbol;
+			textNoteType = (TextNoteType)textNote.TextNoteType.Duplicate(typeName);
 			textNoteType.get_Parameter(BuiltInParameter.TEXT_SIZE).Set(1.0 / dSize * (3.0 / 32.0));
 			textNoteType.get_Parameter(BuiltInParameter.TEXT_FONT).Set(strFont);
 			Parameter parameter = textNoteType.get_Parameter(BuiltInParameter.TEXT_STYLE_BOLD);
@@ -110,87 +102,77 @@ internal partial class Module1
 
 	internal static void AddImages(Document _Doc, ViewSheet _Sheet, string _ImagesFolder, int _Columns, int _Rows, int _Pages)
 	{
-		double num = 0.9;
-		double num2 = 1.3;
+		double imageWidth = 0.9;
+		double imageHeight = 1.3;
 		TextNoteOptions textNoteOptions = new TextNoteOptions();
 		textNoteOptions.HorizontalAlignment = HorizontalTextAlignment.Left;
 		textNoteOptions.TypeId = _Doc.GetDefaultElementTypeId(ElementTypeGroup.TextNoteType);
-		XYZ p = new XYZ(0.0, -0.2, 0.0);
-		string text2 = Localizer.LOC("19");
-		string text3 = "\r\n";
-		string text4 = Localizer.LOC("18") + text3 + text2;
-		XYZ xYZ5 = new XYZ(0.0, 0.4, 0.0);
-		ElementId id3 = _Sheet.Id;
-		TextNote textNote = TextNote.Create(_Doc, id3, xYZ5, text4, textNoteOptions);
+		XYZ position = new XYZ(0.0, -0.2, 0.0);
+		string headingText = Localizer.LOC("18") + "\r\n" + Localizer.LOC("19");
+		TextNote textNote = TextNote.Create(_Doc, _Sheet.Id, new XYZ(0.0, 0.4, 0.0), headingText, textNoteOptions);
 		SetTextFontAndSize(_Doc, textNote, "Arial", 0.9, true);
 		if (!string.IsNullOrEmpty(_ImagesFolder))
 		{
-			int num3 = 0;
-			int num4 = 0;
-			double num5 = 2147483647.0;
-			double num6 = 2147483647.0;
+			int column = 0;
+			int row = 0;
+			double left = int.MaxValue;
+			double bottom = int.MaxValue;
 			using (System.Collections.Generic.IEnumerator<string> enumerator = System.IO.Directory.EnumerateFiles(_ImagesFolder).GetEnumerator())
 			{
 				while (enumerator.MoveNext())
 				{
 					string current = enumerator.Current;
-					if (num4 == _Rows - 1 && num3 == _Columns - 1)
+					if (row == _Rows - 1 && column == _Columns - 1)
 					{
 						string text = $"+{_Pages - _Columns * _Rows + 1}";
-						ElementId id = _Sheet.Id;
-						TextNote textNote2 = TextNote.Create(_Doc, id, p, text, textNoteOptions);
+						TextNote textNote2 = TextNote.Create(_Doc, _Sheet.Id, position, text, textNoteOptions);
 						SetTextFontAndSize(_Doc, textNote2, "Arial", 0.3, true);
 						break;
 					}
 					ImageType imageType = ImageType.Create(_Doc, new ImageTypeOptions(current));
-					ImagePlacementOptions options = new ImagePlacementOptions(p, BoxPlacement.TopLeft);
-					ElementId id2 = imageType.Id;
-					ImageInstance imageInstance = ImageInstance.Create(_Doc, _Sheet, id2, options);
+					ImagePlacementOptions options = new ImagePlacementOptions(position, BoxPlacement.TopLeft);
+					ImageInstance imageInstance = ImageInstance.Create(_Doc, _Sheet, imageType.Id, options);
 					double width = imageInstance.Width;
 					double height = imageInstance.Height;
 					if (width > 0.0 && height > 0.0)
 					{
-						num = width;
-						num2 = height;
+						imageWidth = width;
+						imageHeight = height;
 					}
 					else
 					{
 						imageInstance.WidthScale = 1.0;
 						imageInstance.HeightScale = 1.0;
-						imageInstance.Width = num;
-						imageInstance.Height = num2;
+						imageInstance.Width = imageWidth;
+						imageInstance.Height = imageHeight;
 					}
-					XYZ xYZ = new XYZ(p.X, p.Y, 0.0);
-					if (xYZ.X < num5)
+					XYZ topLeft = new XYZ(position.X, position.Y, 0.0);
+					if (topLeft.X < left)
 					{
-						num5 = xYZ.X;
+						left = topLeft.X;
 					}
-					XYZ xYZ2 = new XYZ(xYZ.X + num + 0.1, xYZ.Y, 0.0);
-					XYZ xYZ3 = new XYZ(xYZ.X, xYZ.Y - 0.1 - num2, 0.0);
-					XYZ xYZ4 = new XYZ(xYZ2.X, xYZ3.Y, 0.0);
-					if (xYZ4.Y < num6)
+					XYZ topRight = new XYZ(topLeft.X + imageWidth + 0.1, topLeft.Y, 0.0);
+					XYZ bottomLeft = new XYZ(topLeft.X, topLeft.Y - 0.1 - imageHeight, 0.0);
+					XYZ bottomRight = new XYZ(topRight.X, bottomLeft.Y, 0.0);
+					if (bottomRight.Y < bottom)
 					{
-						num6 = xYZ4.Y;
+						bottom = bottomRight.Y;
 					}
-					Line geomLine = Line.CreateBound(xYZ, xYZ2);
-					Line geomLine2 = Line.CreateBound(xYZ, xYZ3);
-					Line geomLine3 = Line.CreateBound(xYZ4, xYZ3);
-					Line geomLine4 = Line.CreateBound(xYZ4, xYZ2);
-					_Doc.Create.NewDetailCurve(_Sheet, geomLine);
-					_Doc.Create.NewDetailCurve(_Sheet, geomLine2);
-					_Doc.Create.NewDetailCurve(_Sheet, geomLine3);
-					_Doc.Create.NewDetailCurve(_Sheet, geomLine4);
-					num3++;
-					imageInstance.SetLocation(new XYZ(xYZ.X + 0.05, xYZ.Y - 0.05, 0.0), BoxPlacement.TopLeft);
-					if (num3 == _Columns)
+					_Doc.Create.NewDetailCurve(_Sheet, Line.CreateBound(topLeft, topRight));
+					_Doc.Create.NewDetailCurve(_Sheet, Line.CreateBound(topLeft, bottomLeft));
+					_Doc.Create.NewDetailCurve(_Sheet, Line.CreateBound(bottomRight, bottomLeft));
+					_Doc.Create.NewDetailCurve(_Sheet, Line.CreateBound(bottomRight, topRight));
+					column++;
+					imageInstance.SetLocation(new XYZ(topLeft.X + 0.05, topLeft.Y - 0.05, 0.0), BoxPlacement.TopLeft);
+					if (column == _Columns)
 					{
-						num3 = 0;
-						num4++;
-						p = new XYZ(num5, num6 - 0.1, 0.0);
+						column = 0;
+						row++;
+						position = new XYZ(left, bottom - 0.1, 0.0);
 					}
 					else
 					{
-						p = new XYZ(xYZ2.X + 0.1, xYZ.Y, 0.0);
+						position = new XYZ(topRight.X + 0.1, topLeft.Y, 0.0);
 					}
 				}
 			}
@@ -210,7 +192,7 @@ internal partial class Module1
 		int num2 = 0;
 		PdfDocument pdfDocument2 = new PdfDocument();
 		pdfDocument2.Version = pdfDocument.Version;
-		global::System.Collections.Generic.IEnumerator<PdfPage> enumerator = pdfDocument.Pages.GetEnumerator();
+		System.Collections.Generic.IEnumerator<PdfPage> enumerator = pdfDocument.Pages.GetEnumerator();
 		if (enumerator.MoveNext())
 		{
 			while (enumerator.Current != null)
@@ -267,10 +249,10 @@ internal partial class Module1
 				pdfDocument2.Save(outputDocumentName2);
 			}
 		}
-		string text3 = Path.Combine(path, "img");
-		if (!Directory.Exists(text3))
+		string imagesFolder = Path.Combine(path, "img");
+		if (!Directory.Exists(imagesFolder))
 		{
-			Directory.CreateDirectory(text3);
+			Directory.CreateDirectory(imagesFolder);
 		}
 		int num3 = 0;
 		using (System.Collections.Generic.IEnumerator<string> enumerator2 = Directory.EnumerateFiles(path2).GetEnumerator())
@@ -302,14 +284,14 @@ internal partial class Module1
 					{
 						text4 = $"{num3}.png";
 					}
-					string filename = Path.Combine(text3, text4);
+					string filename = Path.Combine(imagesFolder, text4);
 					pdfDocument3.SaveAsImage(num4, Spire.Pdf.Graphics.PdfImageType.Bitmap).Save(filename, System.Drawing.Imaging.ImageFormat.Png);
 					num4++;
 				}
 			}
 		}
 		*_PagesCount = num3;
-		return text3;
+		return imagesFolder;
 	}
 
 	internal static GlobalParameter FindGlobalParameter(Document doc, string name)
@@ -349,11 +331,11 @@ internal partial class Module1
 		GlobalParameter globalParameter = FindGlobalParameter(doc, name);
 		if (globalParameter == null)
 		{
-			if (((object)value).GetType() == typeof(StringParameterValue))
+			if (value.GetType() == typeof(StringParameterValue))
 			{
 				globalParameter = GetOrCreateGlobalParameter(doc, name, ParameterType.MultilineText);
 			}
-			else if (((object)value).GetType() == typeof(IntegerParameterValue))
+			else if (value.GetType() == typeof(IntegerParameterValue))
 			{
 				globalParameter = GetOrCreateGlobalParameter(doc, name, ParameterType.Integer);
 			}
@@ -404,27 +386,26 @@ internal partial class Module1
 
 	internal static void CombinePDF(string _OutputPath)
 	{
-		string path = Path.Combine("RevitDocManager", "pdf");
-		string path2 = Path.Combine(Path.GetTempPath(), path);
-		if (!Directory.Exists(path2))
+		string pdfFolder = Path.Combine(Path.GetTempPath(), "RevitDocManager", "pdf");
+		if (!Directory.Exists(pdfFolder))
 		{
 			return;
 		}
-		PdfDocument pdfDocument = new PdfDocument();
-		using (System.Collections.Generic.IEnumerator<string> enumerator = Directory.EnumerateFiles(path2, "*.pdf", SearchOption.AllDirectories).GetEnumerator())
+		PdfDocument combinedDocument = new PdfDocument();
+		using (System.Collections.Generic.IEnumerator<string> enumerator = Directory.EnumerateFiles(pdfFolder, "*.pdf", SearchOption.AllDirectories).GetEnumerator())
 		{
 			while (enumerator.MoveNext())
 			{
-				PdfDocument pdfDocument2 = PdfSharp.Pdf.IO.PdfReader.Open(enumerator.Current, PdfDocumentOpenMode.Import);
-				pdfDocument.Version = pdfDocument2.Version;
-				global::System.Collections.Generic.IEnumerator<PdfPage> enumerator2 = pdfDocument2.Pages.GetEnumerator();
+				PdfDocument partDocument = PdfSharp.Pdf.IO.PdfReader.Open(enumerator.Current, PdfDocumentOpenMode.Import);
+				combinedDocument.Version = partDocument.Version;
+				System.Collections.Generic.IEnumerator<PdfPage> enumerator2 = partDocument.Pages.GetEnumerator();
 				while (enumerator2.MoveNext() && enumerator2.Current != null)
 				{
-					pdfDocument.AddPage(enumerator2.Current);
+					combinedDocument.AddPage(enumerator2.Current);
 				}
 			}
 		}
-		pdfDocument.Save(_OutputPath);
+		combinedDocument.Save(_OutputPath);
 	}
 
 	internal static int GetProgramCode365()
